@@ -28,8 +28,7 @@ namespace TORTERIO.TORTERIOTools
         private static int pMsgCounter;
         private static bool pDebugLogON;
         /// <summary>
-        /// ID of the most recent IsError_Critical message; it is never reset, so it survives
-        /// clearMessages.
+        /// ID of the most recent IsError_Critical message; clearMessages resets it to 0.
         /// </summary>
         private static long pMsgCounter_LastErrCritical;
         public const char pParamArrSplitChar = '#';
@@ -76,8 +75,6 @@ namespace TORTERIO.TORTERIOTools
                 pErrCallStack = "";
                 pErrParamArr = null;
                 // After clearMessages sets the collection to null, numbering restarts at 1.
-                // pMsgCounter_LastErrCritical keeps its old value, though, so MessagesErrOccured
-                // can compare against an ID from before the clear.
                 if (pMsgColl == null)
                 {
                     pMsgColl = new Collection();
@@ -323,6 +320,30 @@ namespace TORTERIO.TORTERIOTools
         }
 
         /// <summary>
+        /// Records a message through the constructor that fits ErrObj: an Exception, VB's Err
+        /// object, or anything else (null included) as no error.
+        /// </summary>
+        public static TORTERIOMessage MessageAdd(string MsgStr, string MsgSource, object ErrObj = null, MsgTypes MsgType = MsgTypes.IsError_Critical, bool ShowMessage = false, string[] ParamArr = null)
+        {
+            TORTERIOMessage functionReturnValue = null;
+            if (ErrObj is Exception)
+                functionReturnValue = new TORTERIOMessage(MsgStr, MsgSource, MsgType, (Exception)ErrObj, ParamArr);
+            else if (ErrObj is ErrObject)
+                functionReturnValue = new TORTERIOMessage(MsgStr, MsgSource, MsgType, (ErrObject)ErrObj, ParamArr);
+            else
+            {
+                functionReturnValue = new TORTERIOMessage(MsgStr, MsgSource, MsgType, ParamArr);
+            }
+            if (pDebugLogON)
+                System.Diagnostics.Debug.Print(functionReturnValue.MessageLong);
+            if (pLogForm != null)
+                pLogForm.AddMessage(functionReturnValue);
+            if (ShowMessage)
+                MessagesShow(functionReturnValue.ID - 1, functionReturnValue.Type);
+            return functionReturnValue;
+        }
+
+        /// <summary>
         /// The source is taken from the stack, two frames above getCurrentMethod: frame 0 is
         /// getCurrentMethod and frame 1 is MessageAdd2, so frame 2 is MessageAdd2's caller.
         /// Inlining or an extra wrapper changes which frame is reported.
@@ -448,15 +469,15 @@ namespace TORTERIO.TORTERIOTools
             {
                 try
                 {
-                    // When a FormObj is supplied it is never shown here. The filtered list is
-                    // built but not passed to it, and the condition below skips display.
+                    // When a FormObj is supplied it is shown in place of a new form. The filtered
+                    // list is built but not passed to it.
                     if (FormObj != null)
                         frmMain = FormObj;
                     else
                     {
                         frmMain = new F_MessagesMain(MessageList, GroupSameMessages);
                     }
-                    if (FormObj == null && frmMain != null && !frmMain.Disposing && !frmMain.IsDisposed)
+                    if (frmMain != null && !frmMain.Disposing && !frmMain.IsDisposed)
                     {
                         frmMain.TopMost = true;
                         if (runModeless)
@@ -851,8 +872,7 @@ namespace TORTERIO.TORTERIOTools
         }
 
         /// <summary>
-        /// Always returns true, even if Clear throws. It does not reset
-        /// pMsgCounter_LastErrCritical.
+        /// Always returns true, even if Clear throws. It also resets pMsgCounter_LastErrCritical.
         /// </summary>
         public static bool clearMessages()
         {
@@ -864,6 +884,7 @@ namespace TORTERIO.TORTERIOTools
                     pMsgColl.Clear();
                     pMsgColl = null;
                 }
+                pMsgCounter_LastErrCritical = 0;
             }
             catch (Exception ex)
             {
