@@ -2,7 +2,6 @@ namespace TORTERIO.TORTERIOTools.Example
 {
     using System;
     using System.IO;
-    using System.Windows.Forms;
 
     /// <summary>
     /// Uses QuateVan as a caller's program would: records messages, watches them in the log
