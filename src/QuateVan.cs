@@ -456,6 +456,7 @@ namespace TORTERIO.TORTERIOTools
                     t.SetApartmentState(ApartmentState.STA);
                     t.Start();
                     frmStateEv.WaitOne();
+                    frmStateEv.Close();
                 }
                 catch (Exception ex)
                 {
@@ -658,8 +659,7 @@ namespace TORTERIO.TORTERIOTools
                         {
                             var mySerializer = new System.Xml.Serialization.XmlSerializer(MsgList.GetType());
                             // CreateNew throws if the file reappeared after the delete; that
-                            // exception ends up in the catch below. The stream is not closed if
-                            // Serialize throws.
+                            // exception ends up in the catch below, which closes the stream.
                             fsOut = new System.IO.FileStream(FileName, System.IO.FileMode.CreateNew);
 
                             mySerializer.Serialize(fsOut, MsgList);
@@ -743,6 +743,8 @@ namespace TORTERIO.TORTERIOTools
             {
                 ProjectData.SetProjectError(ex);
                 Exception e = ex;
+                if (fsOut != null)
+                    fsOut.Close();
                 // Failures are logged as critical messages, which also advances the last-critical
                 // ID and so affects MessagesErrOccured.
                 MessageAdd("Error during XML-Export", "TORTERIO.TORTERIOTools.QuateVan.exportMessages", e, MsgTypes.IsError_Critical, false, null);
@@ -865,6 +867,8 @@ namespace TORTERIO.TORTERIOTools
             {
                 ProjectData.SetProjectError(ex);
                 Exception e = ex;
+                if (fsOut != null)
+                    fsOut.Close();
                 MessageAdd("Error during XML-Export", "TORTERIO.TORTERIOTools.QuateVan.exportMessages", e, MsgTypes.IsError_Critical, false, null);
                 ProjectData.ClearProjectError();
             }
