@@ -393,7 +393,7 @@ namespace TORTERIO.TORTERIOTools
                     // first hit, i.e. the latest matching ID.
                     for (i = pMsgCounter; i >= 1; i += -1)
                     {
-                        if ((byte)(((TORTERIOMessage)pMsgColl[i]).Type) >= (byte)(MsgTypeMin))
+                        if (((TORTERIOMessage)pMsgColl[i]).Type >= MsgTypeMin)
                         {
                             functionReturnValue = i;
                             break;
@@ -425,7 +425,7 @@ namespace TORTERIO.TORTERIOTools
             {
                 for (i_long = StartID; i_long <= pMsgColl.Count; i_long++)
                 {
-                    if ((byte)(((TORTERIOMessage)pMsgColl[i_long]).Type) >= (byte)(MsgTypeMin))
+                    if (((TORTERIOMessage)pMsgColl[i_long]).Type >= MsgTypeMin)
                     {
                         MessageList.Add((TORTERIOMessage)pMsgColl[i_long]);
                     }
@@ -544,7 +544,7 @@ namespace TORTERIO.TORTERIOTools
                 // Iterates in insertion order, i.e. ascending ID.
                 foreach (TORTERIOMessage m in pMsgColl)
                 {
-                    if ((byte)(m.Type) >= (byte)(MsgTypeMin))
+                    if (m.Type >= MsgTypeMin)
                     {
                         functionReturnValue.Add(m);
                     }
@@ -686,7 +686,7 @@ namespace TORTERIO.TORTERIOTools
                                     {
                                         case MsgTypes.unknown:
                                             {
-                                                if ((byte)(MsgTypeMin) == (byte)(MsgTypes.unknown))
+                                                if (MsgTypeMin == MsgTypes.unknown)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_unknown: ";
                                                 }
@@ -694,7 +694,7 @@ namespace TORTERIO.TORTERIOTools
                                             }
                                         case MsgTypes.IsMessage:
                                             {
-                                                if ((byte)(MsgTypeMin) <= (byte)(MsgTypes.IsMessage))
+                                                if (MsgTypeMin <= MsgTypes.IsMessage)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_Message: ";
                                                 }
@@ -702,7 +702,7 @@ namespace TORTERIO.TORTERIOTools
                                             }
                                         case MsgTypes.IsError_NonCritical:
                                             {
-                                                if ((byte)(MsgTypeMin) <= (byte)(MsgTypes.IsError_NonCritical))
+                                                if (MsgTypeMin <= MsgTypes.IsError_NonCritical)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_Warning: ";
                                                 }
@@ -710,7 +710,7 @@ namespace TORTERIO.TORTERIOTools
                                             }
                                         case MsgTypes.IsError_Critical:
                                             {
-                                                if ((byte)(MsgTypeMin) <= (byte)(MsgTypes.IsError_Critical))
+                                                if (MsgTypeMin <= MsgTypes.IsError_Critical)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_Error: ";
                                                 }
@@ -799,7 +799,7 @@ namespace TORTERIO.TORTERIOTools
                                     {
                                         case MsgTypes.unknown:
                                             {
-                                                if ((byte)(MsgTypeMin) == (byte)(MsgTypes.unknown))
+                                                if (MsgTypeMin == MsgTypes.unknown)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_unknown: ";
                                                 }
@@ -807,7 +807,7 @@ namespace TORTERIO.TORTERIOTools
                                             }
                                         case MsgTypes.IsMessage:
                                             {
-                                                if ((byte)(MsgTypeMin) <= (byte)(MsgTypes.IsMessage))
+                                                if (MsgTypeMin <= MsgTypes.IsMessage)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_Message: ";
                                                 }
@@ -815,7 +815,7 @@ namespace TORTERIO.TORTERIOTools
                                             }
                                         case MsgTypes.IsError_NonCritical:
                                             {
-                                                if ((byte)(MsgTypeMin) <= (byte)(MsgTypes.IsError_NonCritical))
+                                                if (MsgTypeMin <= MsgTypes.IsError_NonCritical)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_Warning: ";
                                                 }
@@ -823,7 +823,7 @@ namespace TORTERIO.TORTERIOTools
                                             }
                                         case MsgTypes.IsError_Critical:
                                             {
-                                                if ((byte)(MsgTypeMin) <= (byte)(MsgTypes.IsError_Critical))
+                                                if (MsgTypeMin <= MsgTypes.IsError_Critical)
                                                 {
                                                     GlobalMsgsStr += " TORTERIOMsg_Error: ";
                                                 }
