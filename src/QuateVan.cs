@@ -4,7 +4,6 @@ namespace TORTERIO.TORTERIOTools
     using System;
     using System.CodeDom.Compiler;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Threading;
     using System.Windows.Forms;
     using Microsoft.VisualBasic;
@@ -276,9 +275,7 @@ namespace TORTERIO.TORTERIOTools
                     {
                         if (pErrParamArr.Length > 0)
                         {
-                            int i = 0;
-                            int loopTo = pErrParamArr.GetUpperBound(0);
-                            for (i = 0; i <= loopTo; i++)
+                            for (int i = 0; i < pErrParamArr.Length; i++)
                             {
                                 if (pErrParamArr[i].Trim().Length > 0)
                                 {
@@ -350,7 +347,7 @@ namespace TORTERIO.TORTERIOTools
         /// </summary>
         public static TORTERIOMessage MessageAdd2(string MsgStr, object ErrObj = null, MsgTypes MsgType = MsgTypes.IsError_Critical, bool ShowMessage = false, string[] ParamArr = null)
         {
-            return MessageAdd(MsgStr, getCurrentMethod(), RuntimeHelpers.GetObjectValue(ErrObj), MsgType, ShowMessage, ParamArr);
+            return MessageAdd(MsgStr, getCurrentMethod(), ErrObj, MsgType, ShowMessage, ParamArr);
         }
         private static string getCurrentMethod()
         {
@@ -366,7 +363,6 @@ namespace TORTERIO.TORTERIOTools
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 functionReturnValue = "<unknown error position>";
                 ProjectData.ClearProjectError();
             }
@@ -388,10 +384,9 @@ namespace TORTERIO.TORTERIOTools
             {
                 if (pMsgColl != null && pMsgColl.Count > 0)
                 {
-                    int i = 0;
                     // Scans from newest to oldest using ID == collection index, and returns the
                     // first hit, i.e. the latest matching ID.
-                    for (i = pMsgCounter; i >= 1; i += -1)
+                    for (int i = pMsgCounter; i >= 1; i--)
                     {
                         if (((TORTERIOMessage)pMsgColl[i]).Type >= MsgTypeMin)
                         {
@@ -417,17 +412,16 @@ namespace TORTERIO.TORTERIOTools
         {
             F_MessagesMain frmMain = null;
             var MessageList = new List<TORTERIOMessage>();
-            long i_long = 0;
             // StartID means "last seen ID", so listing begins just after it. Values below 1 start
             // at 1, giving 0 -> 1 and 5 -> 6. IIf evaluates both branches.
             StartID = Conversions.ToInteger(Interaction.IIf(StartID < 1, 1, StartID + 1));
             if (pMsgColl != null && pMsgColl.Count >= StartID)
             {
-                for (i_long = StartID; i_long <= pMsgColl.Count; i_long++)
+                for (long i = StartID; i <= pMsgColl.Count; i++)
                 {
-                    if (((TORTERIOMessage)pMsgColl[i_long]).Type >= MsgTypeMin)
+                    if (((TORTERIOMessage)pMsgColl[i]).Type >= MsgTypeMin)
                     {
-                        MessageList.Add((TORTERIOMessage)pMsgColl[i_long]);
+                        MessageList.Add((TORTERIOMessage)pMsgColl[i]);
                     }
                 }
             }
@@ -461,7 +455,6 @@ namespace TORTERIO.TORTERIOTools
                 catch (Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    Exception e = ex;
                     Interaction.MsgBox("Error starting QuateVan Dialog");
                     ProjectData.ClearProjectError();
                 }
@@ -492,7 +485,6 @@ namespace TORTERIO.TORTERIOTools
                 catch (Exception ex1)
                 {
                     ProjectData.SetProjectError(ex1);
-                    Exception ex = ex1;
                     if (frmMain != null)
                     {
                         try
@@ -742,12 +734,11 @@ namespace TORTERIO.TORTERIOTools
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 if (fsOut != null)
                     fsOut.Close();
                 // Failures are logged as critical messages, which also advances the last-critical
                 // ID and so affects MessagesErrOccured.
-                MessageAdd("Error during XML-Export", "TORTERIO.TORTERIOTools.QuateVan.exportMessages", e, MsgTypes.IsError_Critical, false, null);
+                MessageAdd("Error during XML-Export", "TORTERIO.TORTERIOTools.QuateVan.exportMessages", ex, MsgTypes.IsError_Critical, false, null);
                 ProjectData.ClearProjectError();
             }
             return functionReturnValue;
@@ -830,16 +821,15 @@ namespace TORTERIO.TORTERIOTools
                                                 break;
                                             }
                                     }
-                                    string msgMsg = msg.Message;
                                     if (RemoveCrLf)
-                                        GlobalMsgsStr = GlobalMsgsStr + msgMsg.Replace("\r", "$").Replace("\n", "$") + " (" + msg.Source + ")";
+                                        GlobalMsgsStr = GlobalMsgsStr + msg.Message.Replace("\r", "$").Replace("\n", "$") + " (" + msg.Source + ")";
                                     else
                                     {
-                                        GlobalMsgsStr = GlobalMsgsStr + msgMsg + " (" + msg.Source + ")";
+                                        GlobalMsgsStr = GlobalMsgsStr + msg.Message + " (" + msg.Source + ")";
                                     }
 
                                     if (!msg.ErrParamArrIsEmpty)
-                                        if (msgMsg.Contains("#"))
+                                        if (msg.Message.Contains("#"))
                                             GlobalMsgsStr = GlobalMsgsStr + " " + Strings.Join(msg.ParamArr, "#");
                                         else
                                         {
@@ -866,10 +856,9 @@ namespace TORTERIO.TORTERIOTools
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 if (fsOut != null)
                     fsOut.Close();
-                MessageAdd("Error during XML-Export", "TORTERIO.TORTERIOTools.QuateVan.exportMessages", e, MsgTypes.IsError_Critical, false, null);
+                MessageAdd("Error during XML-Export", "TORTERIO.TORTERIOTools.QuateVan.exportMessages", ex, MsgTypes.IsError_Critical, false, null);
                 ProjectData.ClearProjectError();
             }
             return functionReturnValue;
@@ -893,7 +882,6 @@ namespace TORTERIO.TORTERIOTools
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
             return functionReturnValue;
