@@ -711,7 +711,7 @@ namespace TORTERIO.TORTERIOTools
                                     }
                                     GlobalMsgsStr = GlobalMsgsStr + msg.Message + " (" + msg.Source + ")";
                                     if (!msg.ErrParamArrIsEmpty)
-                                        GlobalMsgsStr = GlobalMsgsStr + " " + Strings.Join(msg.ParamArr, "#");
+                                        GlobalMsgsStr = GlobalMsgsStr + " " + Strings.Join(msg.ParamArr, pParamArrSplitChar.ToString());
                                 }
                             }
                             My.MyProject.Computer.FileSystem.WriteAllText(FileName, GlobalMsgsStr, append: false);
@@ -829,11 +829,11 @@ namespace TORTERIO.TORTERIOTools
                                     }
 
                                     if (!msg.ErrParamArrIsEmpty)
-                                        if (msg.Message.Contains("#"))
-                                            GlobalMsgsStr = GlobalMsgsStr + " " + Strings.Join(msg.ParamArr, "#");
+                                        if (msg.Message.Contains(pParamArrSplitChar.ToString()))
+                                            GlobalMsgsStr = GlobalMsgsStr + " " + Strings.Join(msg.ParamArr, pParamArrSplitChar.ToString());
                                         else
                                         {
-                                            GlobalMsgsStr = GlobalMsgsStr + " #" + Strings.Join(msg.ParamArr, "#");
+                                            GlobalMsgsStr = GlobalMsgsStr + " " + pParamArrSplitChar + Strings.Join(msg.ParamArr, pParamArrSplitChar.ToString());
                                         }
                                 }
                             }
