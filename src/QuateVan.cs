@@ -89,8 +89,8 @@ namespace TORTERIO.TORTERIOTools
                     pErrParamArr = ParamArr;
                 }
                 pMsgID = pMsgCounter;
-                pMsgDateTime = TORTERIO.TORTERIOTools.QuateVan.TORTERIODateTimeCurrent();
-                pMsgUser = TORTERIO.TORTERIOTools.QuateVan.TORTERIOUserCurrent();
+                pMsgDateTime = TORTERIODateTimeCurrent();
+                pMsgUser = TORTERIOUserCurrent();
                 // Key must be read after pMsgID is set; otherwise every message would get key "0"
                 // and the second Add would throw on a duplicate key.
                 pMsgColl.Add(this, Key);
